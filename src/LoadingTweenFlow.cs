@@ -1,0 +1,50 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using DG.Tweening;
+using UnityEngine.UI;
+
+public class LoadingTweenFlow : MonoBehaviour
+{
+    public float initialDelay;
+    public Color alternateColor;
+    public bool useImage;
+    Color initialColor;
+    SpriteRenderer sprite;
+    Image image;
+    private static Vector3 smallScale = Vector3.one * 0.3f;
+    private float triggerEverySecs = 2.5f;
+
+    private void Start()
+    {
+        if (!useImage)
+        {
+            sprite = GetComponent<SpriteRenderer>();
+            initialColor = sprite.color;
+        } else
+        {
+            image = GetComponent<Image>();
+            initialColor = image.color;
+        }
+        StartCoroutine(Touch());
+    }
+
+    /// <summary>
+    /// Pulses and toggles the colour once after initialDelay. There is no loop, so the trailing
+    /// wait ends the coroutine.
+    /// </summary>
+    IEnumerator Touch()
+    {
+        yield return new WaitForSeconds(initialDelay);
+
+        transform.DOScale(smallScale, 0.2f).SetLoops(2, LoopType.Yoyo);
+        if (useImage)
+        {
+            image.color = image.color.Equals(initialColor) ? alternateColor : initialColor;
+        } else
+        {
+            sprite.color = sprite.color.Equals(initialColor) ? alternateColor : initialColor;
+        }
+        yield return new WaitForSeconds(triggerEverySecs);
+    }
+}
