@@ -525,13 +525,13 @@ public class FlowLine : LeanSelectableBehaviour {
 	public void HighLight()
 	{
 		if (highlightTween != null && highlightTween.IsPlaying()) highlightTween.Kill(false);
-		highlighter.DOColor(highlightedColor, 0.1f);
+		highlightTween = highlighter.DOColor(highlightedColor, 0.1f);
 	}
 
 	public void DeHighLight()
 	{
 		if (highlightTween != null && highlightTween.IsPlaying()) highlightTween.Kill(false);
-		highlighter.DOColor(Color.clear, 1.0f);
+		highlightTween = highlighter.DOColor(Color.clear, 1.0f);
 	}
 
 	public bool NeedsFlow()

@@ -30,21 +30,23 @@ public class LoadingTweenFlow : MonoBehaviour
     }
 
     /// <summary>
-    /// Pulses and toggles the colour once after initialDelay. There is no loop, so the trailing
-    /// wait ends the coroutine.
+    /// Pulses and toggles the colour after initialDelay, and again every triggerEverySecs.
     /// </summary>
     IEnumerator Touch()
     {
         yield return new WaitForSeconds(initialDelay);
 
-        transform.DOScale(smallScale, 0.2f).SetLoops(2, LoopType.Yoyo);
-        if (useImage)
+        while (true)
         {
-            image.color = image.color.Equals(initialColor) ? alternateColor : initialColor;
-        } else
-        {
-            sprite.color = sprite.color.Equals(initialColor) ? alternateColor : initialColor;
+            transform.DOScale(smallScale, 0.2f).SetLoops(2, LoopType.Yoyo);
+            if (useImage)
+            {
+                image.color = image.color.Equals(initialColor) ? alternateColor : initialColor;
+            } else
+            {
+                sprite.color = sprite.color.Equals(initialColor) ? alternateColor : initialColor;
+            }
+            yield return new WaitForSeconds(triggerEverySecs);
         }
-        yield return new WaitForSeconds(triggerEverySecs);
     }
 }

@@ -20,10 +20,12 @@ public class PressHoldButton : MonoBehaviour, IPointerUpHandler, IPointerDownHan
 
     public void OnPointerUp(PointerEventData eventData)
     {
+        setup.HighLightNeedsFlow(false);
     }
 
     public void OnPointerDown(PointerEventData eventData)
     {
+        setup.HighLightNeedsFlow(true);
     }
 
     /// <summary>
