@@ -413,7 +413,7 @@ public class FlowLine : LeanSelectableBehaviour {
 			{
 				// A matched cell's colour comes from the position of its value in uniqueValues;
 				// IndexOf returns -1 when the value is absent, which InverseLerp clamps to 0.
-				color = gradient.Evaluate(Mathf.InverseLerp(baseFlow, uniqueValues.Count,
+				color = gradient.Evaluate(Mathf.InverseLerp(0, uniqueValues.Count,
 					uniqueValues.IndexOf(currentFlow)));
 			}
 			background.DOColor(color, 1.0f);
@@ -478,6 +478,7 @@ public class FlowLine : LeanSelectableBehaviour {
 	public void Reset()
 	{
 		line.positionCount = 0;
+		underline.positionCount = 0;
 		flowTo = null;
 		currentFlow = baseFlow;
 		flow.text = currentFlow.ToString("F0");

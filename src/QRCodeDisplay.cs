@@ -6,10 +6,8 @@ public class QRCodeDisplay : MonoBehaviour
     public Image image;
     public QRCodeEncodeController controller;
 
-    private void Start()
+    private void OnEnable()
     {
-        // Subscribes in Start but unsubscribes in OnDisable, so after re-enabling there is no
-        // handler until a new Start.
         controller.onQREncodeFinished += UpdateDisplay;
     }
 

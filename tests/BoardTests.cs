@@ -73,6 +73,8 @@ public class BoardTests
         Drag(Cell(0, 1), Cell(0, 0));
         Assert.Equal(new[] { 2, 3, 4 }, new[] { Cell(0, 0), Cell(1, 0), Cell(2, 0) }.Select(c => c.GetCurrentFlow()));
         Assert.Contains("cell 2,0: 4 ", Host.Screen());
+        Cell(0, 1).Reset();
+        Assert.Equal(0, Cell(0, 1).underline.positionCount);
     }
 
     [Fact]
@@ -105,7 +107,7 @@ public class BoardTests
         foreach (FlowLine from in cells.Where(f => to[f.index] == cell.index)) Drag(from, cell);
         Host.Wait(1f);
         Assert.Equal("", cell.goalFlowText.text);
-        Assert.Equal(FlowLine.gradient.Evaluate(Mathf.InverseLerp(1, FlowLine.uniqueValues.Count, FlowLine.uniqueValues.IndexOf(goal))), cell.background.color);
+        Assert.Equal(FlowLine.gradient.Evaluate(Mathf.InverseLerp(0, FlowLine.uniqueValues.Count, FlowLine.uniqueValues.IndexOf(goal))), cell.background.color);
         Assert.Equal(1, Sounds($"tone {goal} 0.50"));
         Assert.Equal(3, Sounds($"tone {goal + 1} 1.00"));
     }
@@ -173,6 +175,9 @@ public class BoardTests
     [Fact]
     public void AnEncodedTextShowsAsASpriteThatReadsBack()
     {
+        GameObject display = Object.FindObjectOfType<QRCodeDisplay>().gameObject;
+        display.SetActive(false);
+        display.SetActive(true);
         Host.Command("qr hello flow");
         Texture2D texture = Object.FindObjectOfType<QRCodeDisplay>().image.sprite.texture;
         byte[] gray = new byte[256 * 256];
