@@ -107,7 +107,6 @@ public class FlowLine : LeanSelectableBehaviour {
 		line.positionCount = 2;
 		line.startColor = lineStartColor;
 		line.endColor = lineEndColor;
-		Vector3 diff = flowTo.transform.position - transform.position;
 		// The arrow runs from 50% to 70% of the way to the target, and the underline from 35% to
 		// 50%, so both sit between the two cells.
 		line.SetPosition(0, transform.position + (flowTo.transform.position - transform.position) * 0.5f);
@@ -235,11 +234,10 @@ public class FlowLine : LeanSelectableBehaviour {
 
 		if (neighbors.Contains(nextFlow) && flowTo != nextFlow)
 		{
-			FlowLine root = nextFlow;
 			List<FlowLine> checkIfPrecedes = new List<FlowLine>();
 			checkIfPrecedes.Add(this);
 			// A cycle means the target already leads back to this cell, or hits a disabled cell.
-			bool cycle = root.UpStream(checkIfPrecedes);
+			bool cycle = nextFlow.UpStream(checkIfPrecedes);
 			// To break the cycle, the target's own outgoing link is cut and its value is taken
 			// back from its old downstream cells.
 			if (cycle && nextFlow.flowTo)
@@ -290,8 +288,7 @@ public class FlowLine : LeanSelectableBehaviour {
         {
 			if (OnNoFlowSelect != null)
 			{
-				FlowLine f = GetComponent<FlowLine>();
-				OnNoFlowSelect(f.x, f.y);
+				OnNoFlowSelect(x, y);
 			}
 		}
 		Selectable.Deselect();
