@@ -159,15 +159,15 @@ public class FlowLine : LeanSelectableBehaviour {
 	{
 		FlowLine next = this;
 		int count = 1;
-		next.AnimateFlow(count * 0.1f);
+		next.AnimateFlow(count * flowDelay);
 		while (next.GetFlowTo())
 		{
 			count++;
-			next.AnimateFlow(count * 0.1f);
+			next.AnimateFlow(count * flowDelay);
 			next = next.GetFlowTo();
 		}
 		count++;
-		next.AnimateFlow(count * 0.1f);
+		next.AnimateFlow(count * flowDelay);
 	}
 
 	private void Start()
