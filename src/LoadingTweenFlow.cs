@@ -26,13 +26,13 @@ public class LoadingTweenFlow : MonoBehaviour
             image = GetComponent<Image>();
             initialColor = image.color;
         }
-        StartCoroutine(Touch());
+        StartCoroutine(Pulse());
     }
 
     /// <summary>
     /// Pulses and toggles the colour after initialDelay, and again every triggerEverySecs.
     /// </summary>
-    IEnumerator Touch()
+    IEnumerator Pulse()
     {
         yield return new WaitForSeconds(initialDelay);
 
